@@ -1,0 +1,152 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+
+namespace PinPad.Common
+{
+    /// <summary>
+    /// Tag names and values are hex strings keyed by tag name; a name appears at most once.
+    /// </summary>
+    public class EMVTagsClass
+    {
+        //Accepting all the tags and values in hex string format and supporting in HEX string and CLRF string format
+        public Dictionary<string, string> AllTags;
+
+        public EMVTagsClass()
+        {
+            AllTags = new Dictionary<string, string>();
+        }
+        ~EMVTagsClass()
+        {
+            AllTags.Clear();
+        }
+
+        /// <summary>
+        /// Returns false and sets TagValue to an empty string when the tag is absent. A null
+        /// TagName throws from the dictionary.
+        /// </summary>
+        public bool GetTag(string TagName, ref string TagValue)
+        {
+            if (AllTags.ContainsKey(TagName))
+            {
+                TagValue = AllTags[TagName];
+                return true;
+            }
+            else
+            {
+                TagValue = String.Empty;
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// Returns an empty string for a missing tag, so missing and empty values look the same.
+        /// </summary>
+        public string GetTagValue(string TagName)
+        {
+            string TagValue = "";
+            this.GetTag(TagName, ref TagValue);
+            return TagValue;
+        }
+
+        /// <summary>
+        /// Overwrites any existing value for the name and always returns true.
+        /// </summary>
+        public bool SetTag(string TagName, string TagValue)
+        {
+            AllTags[TagName] = TagValue;
+            return true;
+        }
+
+        public bool RemoveTag(string TagName)
+        {
+            if (AllTags.ContainsKey(TagName))
+            {
+                AllTags.Remove(TagName);
+                return true;
+            }
+            else
+                return false;
+        }
+
+        /// <summary>
+        /// Tags with empty values are skipped. The length field is the value's character count
+        /// written as hex, e.g. value "000000001000" (12 chars) gives "0c". A count above 255
+        /// writes three digits. Output order follows dictionary enumeration.
+        /// </summary>
+        public string GetTLVHex()
+        {
+            StringBuilder sb = new StringBuilder();
+            foreach (KeyValuePair<string, string> x in AllTags)
+            {
+                if (x.Value.Length > 0)
+                {
+                    sb.Append(x.Key);
+                    sb.Append(Convert.ToString(x.Value.Length, 16).PadLeft(2, '0'));
+                    sb.Append(x.Value);
+                }
+            }
+            return sb.ToString();
+        }
+
+        /// <summary>
+        /// Every pair of hex characters becomes one byte. An odd-length string makes the last
+        /// Substring throw, and a non-hex character throws FormatException.
+        /// </summary>
+        public byte[] GetTLV()
+        {
+            string TLVString = this.GetTLVHex();
+            byte[] ByteTLV = new byte[TLVString.Length / 2];
+            for (int i = 0; i < TLVString.Length; i = i + 2)
+                ByteTLV[i / 2] = Convert.ToByte(TLVString.Substring(i, 2), 16);
+            return ByteTLV;
+        }
+
+        /// <summary>
+        /// Despite the name, lines end with "\n" only, in "name=value" form, and empty values are
+        /// skipped.
+        /// </summary>
+        public string GetTLVCRLF()
+        {
+            StringBuilder sb = new StringBuilder();
+            foreach (KeyValuePair<string, string> x in AllTags)
+            {
+                if (x.Value.Length > 0)
+                {
+                    sb.Append(x.Key);
+                    sb.Append("=");
+                    sb.Append(x.Value);
+                    sb.Append("\n");
+                }
+            }
+            return sb.ToString();
+        }
+
+        /// <summary>
+        /// Existing tags are cleared before parsing. Lines without exactly one '=' are dropped, so
+        /// values that contain '=' are lost. Any "\r" is kept in the value, and a repeated name
+        /// keeps its last value.
+        /// </summary>
+        public void LoadFromTLVCRLF(string CRLFString)
+        {
+            AllTags.Clear();
+            string[] x = CRLFString.Split('\n');
+            foreach (string s in x)
+            {
+                string[] P = s.Split('=');
+                if (P.Length == 2)
+                {
+                    SetTag(P[0], P[1]);
+                }
+            }
+        }
+
+        public bool Clear()
+        {
+            AllTags.Clear();
+            return true;
+        }
+
+    }
+}
