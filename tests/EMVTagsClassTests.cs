@@ -52,5 +52,16 @@ namespace PinPad.Tests
             Assert.Single(tags.AllTags);
             Assert.Equal("000000001000", tags.GetTagValue("9F02"));
         }
+
+        [Fact]
+        public void TLVLengthIsTheValueByteCount()
+        {
+            EMVTagsClass tags = new EMVTagsClass();
+            tags.SetTag("9F02", "000000001000");
+            tags.SetTag("5F20", "");
+            tags.SetTag("5F2A", "0840");
+            Assert.Equal("9F02060000000010005F2A020840", tags.GetTLVHex());
+            Assert.Equal(new byte[] { 0x9F, 0x02, 0x06, 0x00, 0x00, 0x00, 0x00, 0x10, 0x00, 0x5F, 0x2A, 0x02, 0x08, 0x40 }, tags.GetTLV());
+        }
     }
 }

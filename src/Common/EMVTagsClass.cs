@@ -71,9 +71,9 @@ namespace PinPad.Common
         }
 
         /// <summary>
-        /// Tags with empty values are skipped. The length field is the value's character count
-        /// written as hex, e.g. value "000000001000" (12 chars) gives "0c". A count above 255
-        /// writes three digits. Output order follows dictionary enumeration.
+        /// Tags with empty values are skipped. The length field is the value's byte count (two hex
+        /// characters to a byte) written as hex, e.g. value "000000001000" (6 bytes) gives "06".
+        /// A count above 255 writes three digits. Output order follows dictionary enumeration.
         /// </summary>
         public string GetTLVHex()
         {
@@ -83,7 +83,7 @@ namespace PinPad.Common
                 if (x.Value.Length > 0)
                 {
                     sb.Append(x.Key);
-                    sb.Append(Convert.ToString(x.Value.Length, 16).PadLeft(2, '0'));
+                    sb.Append(Convert.ToString(x.Value.Length / 2, 16).PadLeft(2, '0'));
                     sb.Append(x.Value);
                 }
             }
