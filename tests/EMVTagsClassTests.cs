@@ -62,6 +62,14 @@ namespace PinPad.Tests
             tags.SetTag("5F2A", "0840");
             Assert.Equal("9F02060000000010005F2A020840", tags.GetTLVHex());
             Assert.Equal(new byte[] { 0x9F, 0x02, 0x06, 0x00, 0x00, 0x00, 0x00, 0x10, 0x00, 0x5F, 0x2A, 0x02, 0x08, 0x40 }, tags.GetTLV());
+
+            tags.Clear();
+            tags.SetTag("71", new string('0', 2 * 200));
+            tags.SetTag("72", new string('0', 2 * 300));
+            byte[] tlv = tags.GetTLV();
+            Assert.Equal(new byte[] { 0x71, 0x81, 0xC8 }, tlv[0..3]);
+            Assert.Equal(new byte[] { 0x72, 0x82, 0x01, 0x2C }, tlv[203..207]);
+            Assert.Equal(207 + 300, tlv.Length);
         }
     }
 }

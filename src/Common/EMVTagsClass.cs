@@ -73,7 +73,8 @@ namespace PinPad.Common
         /// <summary>
         /// Tags with empty values are skipped. The length field is the value's byte count (two hex
         /// characters to a byte) written as hex, e.g. value "000000001000" (6 bytes) gives "06".
-        /// A count above 255 writes three digits. Output order follows dictionary enumeration.
+        /// A count above 127 takes the long form: "81" and one byte, or above 255 "82" and two
+        /// bytes. Output order follows dictionary enumeration.
         /// </summary>
         public string GetTLVHex()
         {
@@ -82,8 +83,10 @@ namespace PinPad.Common
             {
                 if (x.Value.Length > 0)
                 {
+                    int Length = x.Value.Length / 2;
                     sb.Append(x.Key);
-                    sb.Append(Convert.ToString(x.Value.Length / 2, 16).PadLeft(2, '0'));
+                    sb.Append(Length > 255 ? "82" : Length > 127 ? "81" : "");
+                    sb.Append(Convert.ToString(Length, 16).PadLeft(Length > 255 ? 4 : 2, '0'));
                     sb.Append(x.Value);
                 }
             }
