@@ -42,6 +42,10 @@ namespace PinPad.Tests
             Assert.Equal(2, copy.AllTags.Count);
             Assert.Equal("8000048000", copy.GetTagValue("95"));
             Assert.Equal("E800", copy.GetTagValue("9B"));
+
+            copy.LoadFromTLVCRLF("95=8000048000\r\n9B=E800\r\n");
+            Assert.Equal("8000048000", copy.GetTagValue("95"));
+            Assert.Equal("E800", copy.GetTagValue("9B"));
         }
 
         [Fact]

@@ -128,7 +128,7 @@ namespace PinPad.Common
 
         /// <summary>
         /// Existing tags are cleared before parsing. Lines without exactly one '=' are dropped, so
-        /// values that contain '=' are lost. Any "\r" is kept in the value, and a repeated name
+        /// values that contain '=' are lost. Lines may end with "\r\n" or "\n", and a repeated name
         /// keeps its last value.
         /// </summary>
         public void LoadFromTLVCRLF(string CRLFString)
@@ -137,7 +137,7 @@ namespace PinPad.Common
             string[] x = CRLFString.Split('\n');
             foreach (string s in x)
             {
-                string[] P = s.Split('=');
+                string[] P = s.TrimEnd('\r').Split('=');
                 if (P.Length == 2)
                 {
                     SetTag(P[0], P[1]);
