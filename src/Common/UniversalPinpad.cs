@@ -58,8 +58,9 @@ namespace PinPad.Common
         /// </summary>
         protected void LogMessage(object sender, DebugLogEventArgs data)
         {
-            if (LogMessageEvent != null)
-                this.LogMessageEvent(this, data);
+            LogMessageEventHandler handler = this.LogMessageEvent;
+            if (handler != null)
+                handler(this, data);
         }
 
         public event LogMessageEventHandler OnLogMessage
