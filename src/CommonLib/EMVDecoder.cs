@@ -177,7 +177,7 @@ namespace Pinpad.CommonLib
         /// </summary>
         string[] DecodeBits(string HexBytes, Dictionary<string, string> psoDicc, bool bShortVersion)
         {
-            Byte[] p = null;
+            Byte[] bytes = null;
             // An empty string returns null rather than an empty array, so callers must check for
             // null. A null input is not equal to "", so it reaches HexBytes.Length and throws.
             if (HexBytes != "")
@@ -185,20 +185,19 @@ namespace Pinpad.CommonLib
                 // An odd-length input gets one byte less than it has digit pairs for. The loop
                 // still reaches the last single character, and Substring(i, 2) then throws
                 // ArgumentOutOfRangeException. Callers must pass an even number of hex digits.
-                p = new Byte[HexBytes.Length / 2];
+                bytes = new Byte[HexBytes.Length / 2];
                 int in_index = 0;
-                string temp = "";
+                string hexPair = "";
                 for (int i = 0; i < HexBytes.Length; i = i + 2)
                 {
-                    temp = "";
-                    temp = HexBytes.Substring(i, 2);
+                    hexPair = HexBytes.Substring(i, 2);
                     // The hex digits are parsed under the invariant culture (CultureInfo("")), so
                     // the result does not depend on the machine locale. AllowHexSpecifier accepts
                     // digits only, with no "0x" prefix. Any non-hex pair throws, and the message
                     // carries the pair, the whole input and the offset.
-                    if (!Byte.TryParse(temp, System.Globalization.NumberStyles.AllowHexSpecifier, new CultureInfo(""), out p[in_index]))
+                    if (!Byte.TryParse(hexPair, System.Globalization.NumberStyles.AllowHexSpecifier, new CultureInfo(""), out bytes[in_index]))
                     {
-                        throw new Exception("Error Converting Hex Bytes to Byte[] : Offending Value[" + temp + "] from string [" + HexBytes + "] index:" + i);
+                        throw new Exception("Error Converting Hex Bytes to Byte[] : Offending Value[" + hexPair + "] from string [" + HexBytes + "] index:" + i);
                     }
                     in_index++;
                 }
@@ -214,24 +213,24 @@ namespace Pinpad.CommonLib
             // Every byte is decoded, even past the positions the table covers. TVR defines bytes
             // 1-5 and TSI bytes 1-2. A set bit in a byte beyond that, for example byte 6 of TVR,
             // has no key and gets the fallback message.
-            for (int i = 0; i < p.Length; i++)
+            for (int i = 0; i < bytes.Length; i++)
             {
                 // Bits are walked from most to least significant, so output order per byte is bit
-                // 8 down to bit 1. Bit numbers reported to the user are f + 1. For example, mask
+                // 8 down to bit 1. Bit numbers reported to the user are bit + 1. For example, mask
                 // 0x80 is reported as "Bit 8".
-                for (int f = 7; f >= 0; f--)
+                for (int bit = 7; bit >= 0; bit--)
                 {
 
                     // Only set bits produce lines, so an all-zero byte string yields an empty
                     // array, not null.
-                    if ((p[i] & (1 << f)) != 0)
+                    if ((bytes[i] & (1 << bit)) != 0)
                     {
                         // Keys here are built the same way the tables build them: the byte
                         // position as two decimal digits, then the mask as two upper-case hex
                         // digits. For example, byte 3 bit 6 gives "03" + "20" = "0320". If either
                         // half is formatted differently, for instance as "3" or "020", ContainsKey
                         // misses and the fallback text is returned.
-                        Key = (i + 1).ToString("00") + (1 << f).ToString("X2");
+                        Key = (i + 1).ToString("00") + (1 << bit).ToString("X2");
                         if (psoDicc.ContainsKey(Key))
                         {
                             // The short format leaves out placeholder {2} (the raw byte value),
@@ -240,15 +239,15 @@ namespace Pinpad.CommonLib
                             // in short form, and "Byte 3 (20), Bit 6 >> PIN Try Limit exceeded" in
                             // long form.
                             if (bShortVersion)
-                                Resultado.Add(string.Format("B{0} b{1}>{3}", i + 1, f + 1, p[i].ToString("X2"), psoDicc[Key]));
+                                Resultado.Add(string.Format("B{0} b{1}>{3}", i + 1, bit + 1, bytes[i].ToString("X2"), psoDicc[Key]));
                             else
-                                Resultado.Add(string.Format("Byte {0} ({2}), Bit {1} >> {3}", i + 1, f + 1, p[i].ToString("X2"), psoDicc[Key]));
+                                Resultado.Add(string.Format("Byte {0} ({2}), Bit {1} >> {3}", i + 1, bit + 1, bytes[i].ToString("X2"), psoDicc[Key]));
                         }
                         else
                         {
                              // This fallback text is in Spanish and always uses the long layout,
                              // even when bShortVersion is true.
-                             Resultado.Add(string.Format("Byte {0} ({2}), Bit {1} >> La definición del mensaje para la combinación del byte {0} y bit {1} no se encontró.", i + 1, f + 1, p[i].ToString("X2")));
+                             Resultado.Add(string.Format("Byte {0} ({2}), Bit {1} >> La definición del mensaje para la combinación del byte {0} y bit {1} no se encontró.", i + 1, bit + 1, bytes[i].ToString("X2")));
 
                         }
                     }
