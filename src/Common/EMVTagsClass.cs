@@ -79,15 +79,15 @@ namespace PinPad.Common
         public string GetTLVHex()
         {
             StringBuilder sb = new StringBuilder();
-            foreach (KeyValuePair<string, string> x in AllTags)
+            foreach (KeyValuePair<string, string> Tag in AllTags)
             {
-                if (x.Value.Length > 0)
+                if (Tag.Value.Length > 0)
                 {
-                    int Length = x.Value.Length / 2;
-                    sb.Append(x.Key);
+                    int Length = Tag.Value.Length / 2;
+                    sb.Append(Tag.Key);
                     sb.Append(Length > 255 ? "82" : Length > 127 ? "81" : "");
                     sb.Append(Convert.ToString(Length, 16).PadLeft(Length > 255 ? 4 : 2, '0'));
-                    sb.Append(x.Value);
+                    sb.Append(Tag.Value);
                 }
             }
             return sb.ToString();
@@ -113,13 +113,13 @@ namespace PinPad.Common
         public string GetTLVCRLF()
         {
             StringBuilder sb = new StringBuilder();
-            foreach (KeyValuePair<string, string> x in AllTags)
+            foreach (KeyValuePair<string, string> Tag in AllTags)
             {
-                if (x.Value.Length > 0)
+                if (Tag.Value.Length > 0)
                 {
-                    sb.Append(x.Key);
+                    sb.Append(Tag.Key);
                     sb.Append("=");
-                    sb.Append(x.Value);
+                    sb.Append(Tag.Value);
                     sb.Append("\n");
                 }
             }
@@ -134,13 +134,13 @@ namespace PinPad.Common
         public void LoadFromTLVCRLF(string CRLFString)
         {
             AllTags.Clear();
-            string[] x = CRLFString.Split('\n');
-            foreach (string s in x)
+            string[] Lines = CRLFString.Split('\n');
+            foreach (string Line in Lines)
             {
-                string[] P = s.TrimEnd('\r').Split('=');
-                if (P.Length == 2)
+                string[] NameValue = Line.TrimEnd('\r').Split('=');
+                if (NameValue.Length == 2)
                 {
-                    SetTag(P[0], P[1]);
+                    SetTag(NameValue[0], NameValue[1]);
                 }
             }
         }
