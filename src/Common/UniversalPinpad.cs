@@ -71,28 +71,28 @@ namespace PinPad.Common
             add
             {
                 LogMessageEventHandler handler = this.LogMessageEvent;
-                LogMessageEventHandler handler2;
+                LogMessageEventHandler expected;
                 do
                 {
-                    handler2 = handler;
-                    LogMessageEventHandler value2 = (LogMessageEventHandler)System.Delegate.Combine(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<LogMessageEventHandler>(ref this.LogMessageEvent, value2, handler2);
+                    expected = handler;
+                    LogMessageEventHandler updated = (LogMessageEventHandler)System.Delegate.Combine(expected, value);
+                    handler = System.Threading.Interlocked.CompareExchange<LogMessageEventHandler>(ref this.LogMessageEvent, updated, expected);
                 }
-                while ((object)handler != (object)handler2);
+                while ((object)handler != (object)expected);
             }
             // Same compare-and-swap retry as add, using Delegate.Remove; removing a handler that
             // was never added leaves the list unchanged.
             remove
             {
                 LogMessageEventHandler handler = this.LogMessageEvent;
-                LogMessageEventHandler handler2;
+                LogMessageEventHandler expected;
                 do
                 {
-                    handler2 = handler;
-                    LogMessageEventHandler value2 = (LogMessageEventHandler)System.Delegate.Remove(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<LogMessageEventHandler>(ref this.LogMessageEvent, value2, handler2);
+                    expected = handler;
+                    LogMessageEventHandler updated = (LogMessageEventHandler)System.Delegate.Remove(expected, value);
+                    handler = System.Threading.Interlocked.CompareExchange<LogMessageEventHandler>(ref this.LogMessageEvent, updated, expected);
                 }
-                while ((object)handler != (object)handler2);
+                while ((object)handler != (object)expected);
             }
         }
 
